@@ -284,7 +284,7 @@ namespace RainbowDriver
 
             SpriteBatch.Begin(SpriteSortMode.BackToFront, null, SamplerState.PointClamp, null, null, null, null);
             // Layer depth 0.999 puts the sky behind everything else in the BackToFront batch.
-            SpriteBatch.Draw(background, null, new Rectangle(0, 0, Width, Height), null, null, 0f, null, Color.White, SpriteEffects.None, 0.999f);
+            SpriteBatch.Draw(background, new Rectangle(0, 0, Width, Height), null, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.999f);
 
             foreach (Component c in components)
                 if (c.active)
@@ -300,7 +300,7 @@ namespace RainbowDriver
             Graphics.GraphicsDevice.SetRenderTarget(backbuffer);
 
             SpriteBatch.Begin(SpriteSortMode.BackToFront, null, SamplerState.PointClamp, null, null, null, null);
-            SpriteBatch.Draw(renderTarget, null, new Rectangle(0, 0, Width, Height), null, null, 0f, null, Color.White, SpriteEffects.None, 1.0f);
+            SpriteBatch.Draw(renderTarget, new Rectangle(0, 0, Width, Height), null, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1.0f);
 
             // Strips of the road picture are drawn again with the depth of their track slice, so
             // world sprites farther down the road are hidden behind nearer hills. The count is
@@ -315,7 +315,7 @@ namespace RainbowDriver
                 Rectangle clipRect = new Rectangle(0, (int)Track.ClipRectY[i], Width, (int)(Track.ClipRectY[i - 1]));
                 // The depth is the slice distance divided by the draw distance, so a slice 0.5 of
                 // the way to the draw distance sorts at 0.5.
-                SpriteBatch.Draw(renderTarget, null, clipRect, clipRect, null, 0f, null, Color.White, SpriteEffects.None, (Track.ClipRectZ[i] - Camera.Position.Z) / Camera.DrawDistance);
+                SpriteBatch.Draw(renderTarget, clipRect, clipRect, Color.White, 0f, Vector2.Zero, SpriteEffects.None, (Track.ClipRectZ[i] - Camera.Position.Z) / Camera.DrawDistance);
             }
 
             foreach (Component c in components)
@@ -333,7 +333,7 @@ namespace RainbowDriver
                     c.Render(Layer.Screen);
 
 
-            SpriteBatch.Draw(overlay, null, new Rectangle(0, 0, Width, Height), null, null, 0f, null, Color.White, SpriteEffects.None, 0.0f);
+            SpriteBatch.Draw(overlay, new Rectangle(0, 0, Width, Height), null, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.0f);
             SpriteBatch.End();
 
             Graphics.GraphicsDevice.SetRenderTarget(null);

@@ -86,7 +86,7 @@ namespace RainbowDriver
                 black.transform.color = new Color(base_, base_, base_, base_);
             }
             else
-                company.transform.color = black.transform.color = Color.TransparentBlack;
+                company.transform.color = black.transform.color = Color.Transparent;
 
             // The camera moves 35 units per second from z 200, with a gentle bob in height.
             z = 200f + timer * 35f;

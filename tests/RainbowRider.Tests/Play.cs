@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RainbowDriver.Tests
+{
+    /// <summary>
+    /// Boots the real game once per test process, with the repository root as the working
+    /// directory where the stage files lie, and drives it frame by frame as its loop does.
+    /// </summary>
+    static class Play
+    {
+        static RainbowRider game;
+        static readonly MethodInfo setKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.Static | BindingFlags.NonPublic);
+        static readonly FieldInfo components = typeof(Engine).GetField("components", BindingFlags.Static | BindingFlags.NonPublic);
+
+        public static void Boot()
+        {
+            if (game == null)
+            {
+                string dir = Directory.GetCurrentDirectory();
+                while (!File.Exists(Path.Combine(dir, "RainbowRider.csproj")))
+                    dir = Path.GetDirectoryName(dir);
+                Directory.SetCurrentDirectory(dir);
+                game = new RainbowRider();
+                game.RunOneFrame();
+            }
+            Hold();
+            Engine.pause = false;
+        }
+
+        public static void Frames(int count = 1, bool render = false, float dt = 1 / 60f)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Engine.Update(dt);
+                Engine.LateUpdate();
+                if (render)
+                    Engine.Render();
+            }
+        }
+
+        /// <summary>
+        /// Keeps the given keys down, and every other key up, until the next call.
+        /// </summary>
+        public static void Hold(params Keys[] keys)
+        {
+            setKeys.Invoke(null, new object[] { keys.ToList() });
+        }
+
+        /// <summary>
+        /// One frame with the keys down, then one with them up, so each press is a new KeyDown.
+        /// </summary>
+        public static void Press(params Keys[] keys)
+        {
+            Hold(keys);
+            Frames();
+            Hold();
+            Frames();
+        }
+
+        public static List<T> All<T>()
+        {
+            return ((List<Component>)components.GetValue(null)).OfType<T>().ToList();
+        }
+
+        public static TextRenderer Text(string text)
+        {
+            return All<TextRenderer>().Last(t => t.text == text);
+        }
+    }
+}

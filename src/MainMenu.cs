@@ -116,6 +116,8 @@ namespace RainbowDriver
                     selections[i].position.screen = new Vector2( i*Engine.WidthBy2 - anchor, Engine.Height * 0.75f);
                     selections[i].localScale += (1f - selections[i].localScale) * dt * 5;
                 }
+                if( Engine.KeyDown(Keys.Left) && selection > 0 ) selection--;
+                if( Engine.KeyDown(Keys.Right) && selection < selections.Count - 1 ) selection++;
                 // Starts track mytrack1 through mytrack7 for stage 1 through 7.
                 if( Engine.KeyDown(Keys.Z) )
                     Engine.PlayLevel("mytrack" + (selection+1));

@@ -64,6 +64,22 @@ namespace RainbowDriver.Tests
             Frames();
         }
 
+        /// <summary>
+        /// A fresh title, skipped with Z to the stage picker.
+        /// </summary>
+        public static void Menu()
+        {
+            Engine.PlayLevel("");
+            Press(Keys.Z);
+            Press(Keys.Z);
+            Frames(10);
+        }
+
+        public static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
         public static List<T> All<T>()
         {
             return ((List<Component>)components.GetValue(null)).OfType<T>().ToList();

@@ -10,14 +10,16 @@ namespace RainbowDriver.Tests
         {
             Play.Boot();
             Engine.PlayLevel("");
-            Play.Frames(60, render: true);
+            Play.Frames(55);
+            Play.Frames(5, render: true);
             TextRenderer help = Play.Text("        Z - Fire\n   X - Grab/Throw\nArrow Keys to Move\n\n      Hit Z to Begin");
             Assert.False(help.active);
             Assert.Equal(0f, Play.Text("Stage 1").transform.localScale);
 
             Play.Press(Keys.Z);
             Play.Press(Keys.Z);
-            Play.Frames(30, render: true);
+            Play.Frames(25);
+            Play.Frames(5, render: true);
 
             Assert.Null(Engine.Level);
             Assert.True(help.active);

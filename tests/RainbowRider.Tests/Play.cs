@@ -75,6 +75,32 @@ namespace RainbowDriver.Tests
             Frames(10);
         }
 
+        /// <summary>
+        /// Loads a test stage of a flat straight road with a start at 10 and a finish at 2500, as
+        /// a .trk file of its own holding the given items, and runs its first frame.
+        /// </summary>
+        public static void Stage(params Item[] items)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "rainbowrider-test");
+            var road = Enumerable.Range(0, 60).Select(n => new Item(0, 7.5f, 0, 0));
+            using (var writer = new BinaryWriter(File.Create(path + ".trk")))
+                foreach (Item i in items.Concat(new[] { new Item(1, 10, 0, 0), new Item(2, 2500, 0, 0) }).Concat(road))
+                {
+                    writer.Write(i.id);
+                    writer.Write(i.x);
+                    writer.Write(i.y);
+                    writer.Write(i.z);
+                }
+            Engine.PlayLevel(path);
+            Frames();
+        }
+
+        public static void DriveTo(float z)
+        {
+            while (Engine.Player.Position.world.Z < z)
+                Frames();
+        }
+
         public static object Field(object owner, string name)
         {
             return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);

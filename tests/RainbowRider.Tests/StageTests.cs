@@ -55,7 +55,7 @@ namespace RainbowDriver.Tests
         }
 
         [Fact]
-        public void TimingRunsFromTheStartToTheFinishAndItemsComeWithTheDrawRange()
+        public void TimingRunsFromTheStartToTheWinAndItemsComeWithTheDrawRange()
         {
             Play.Boot();
             List<Item> records = Records("mytrack1");
@@ -82,6 +82,8 @@ namespace RainbowDriver.Tests
             float timer = (float)Play.Field(Engine.Level, "timer");
             Play.Frames(5);
             Assert.Equal(timer, (float)Play.Field(Engine.Level, "timer"));
+            Assert.True(Play.Text("YOU WIN!").active);
+            Assert.Equal(0.33f, Engine.timeModifier, 3);
         }
 
         [Fact]

@@ -140,6 +140,9 @@ namespace RainbowDriver
             youWin.transform.localScale = 2;
             youWin.active = false;
             items = new List<Item>();
+            // Started with the argument editor, every load turns the level editor on.
+            if (LevelEditor.Enabled() || Environment.GetCommandLineArgs().Contains("editor"))
+                LevelEditor.Enable();
             LevelEditor.StartFeed();
             // The file is a flat run of 16-byte records: an int id, then float x, y and z. Reading
             // stops when progress reaches the stream length.

@@ -95,6 +95,15 @@ namespace RainbowDriver.Tests
             Frames();
         }
 
+        public static List<Item> Records(string stage)
+        {
+            var items = new List<Item>();
+            using (var reader = new BinaryReader(File.OpenRead(stage + ".trk")))
+                while (reader.BaseStream.Position < reader.BaseStream.Length)
+                    items.Add(new Item(reader.ReadInt32(), 0, reader.ReadSingle(), reader.ReadSingle()) { z = reader.ReadSingle() });
+            return items;
+        }
+
         public static void DriveTo(float z)
         {
             while (Engine.Player.Position.world.Z < z)

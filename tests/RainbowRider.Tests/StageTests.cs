@@ -9,15 +9,6 @@ namespace RainbowDriver.Tests
 {
     public class StageTests
     {
-        static List<Item> Records(string stage)
-        {
-            var items = new List<Item>();
-            using (var reader = new BinaryReader(File.OpenRead(stage + ".trk")))
-                while (reader.BaseStream.Position < reader.BaseStream.Length)
-                    items.Add(new Item(reader.ReadInt32(), 0, reader.ReadSingle(), reader.ReadSingle()) { z = reader.ReadSingle() });
-            return items;
-        }
-
         [Fact]
         public void LeftAndRightPickTheStageWithinTheSeven()
         {
@@ -47,7 +38,7 @@ namespace RainbowDriver.Tests
             Play.Boot();
             for (int n = 1; n <= 7; n++)
             {
-                List<Item> records = Records("mytrack" + n);
+                List<Item> records = Play.Records("mytrack" + n);
                 Engine.PlayLevel("mytrack" + n);
                 Assert.Equal(records.Where(r => r.id == 0).Select(r => new Vector3(r.x, r.y, r.z)), Engine.Track.GetTrackPoints());
                 Assert.True(Engine.Track.GetSegment(records.Single(r => r.id == 2).z) > 0);
@@ -58,7 +49,7 @@ namespace RainbowDriver.Tests
         public void TimingRunsFromTheStartToTheWinAndItemsComeWithTheDrawRange()
         {
             Play.Boot();
-            List<Item> records = Records("mytrack1");
+            List<Item> records = Play.Records("mytrack1");
             float start = records.Single(r => r.id == 1).z, finish = records.Single(r => r.id == 2).z;
             float enemy = records.First(r => r.id == 1200).z;
             Engine.PlayLevel("mytrack1");

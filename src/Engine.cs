@@ -312,7 +312,7 @@ namespace RainbowDriver
                 if (Track.ClipRectY[i - 1] < Track.ClipRectY[i])
                     continue;
 
-                Rectangle clipRect = new Rectangle(0, (int)Track.ClipRectY[i], Width, (int)(Track.ClipRectY[i - 1]));
+                Rectangle clipRect = new Rectangle(0, (int)Track.ClipRectY[i], Width, (int)(Track.ClipRectY[i - 1] - Track.ClipRectY[i]));
                 // The depth is the slice distance divided by the draw distance, so a slice 0.5 of
                 // the way to the draw distance sorts at 0.5.
                 SpriteBatch.Draw(renderTarget, clipRect, clipRect, Color.White, 0f, Vector2.Zero, SpriteEffects.None, (Track.ClipRectZ[i] - Camera.Position.Z) / Camera.DrawDistance);

@@ -148,7 +148,7 @@ namespace RainbowDriver
             // stops when progress reaches the stream length.
             if (File.Exists(filename + ".trk"))
             {
-                using (BinaryReader reader = new BinaryReader(File.Open(filename + ".trk", FileMode.Open)))
+                using (BinaryReader reader = new BinaryReader(File.Open(filename + ".trk", FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     int progress = 0;
                     int listsize = (int)reader.BaseStream.Length;

@@ -291,6 +291,7 @@ namespace RainbowDriver
                     m.dropShadow = false;
                     markers.Add(m);
                 }
+                markers[p].text = ":" + (i.id);
                 markers[p].transform.localScale = 4f;
                 markers[p].transform.position.world = Engine.Track.Center(i.z, i.x) + Vector3.Up * 2f;
                 p++;

@@ -110,9 +110,8 @@ namespace RainbowDriver
                 if (Engine.Player.IsPicking())
                 {
                     System.Diagnostics.Debug.WriteLine("PICKING!");
-                    // The result is ignored here, so a banana counts as pinned even when
-                    // PinThrowable refuses it.
-                    Engine.Player.PinThrowable(this);
+                    if (!Engine.Player.PinThrowable(this))
+                        return false;
                 }
                 else
                 {

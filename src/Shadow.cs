@@ -24,16 +24,15 @@ namespace RainbowDriver
             return active;
         }
 
-        /// <summary>
-        /// Only hides the shadow; active stays as it was, so IsActive can still report true.
-        /// </summary>
         public void Kill()
         {
+            active = false;
             transform.render = false;
         }
 
         public void Initialize()
         {
+            active = true;
             transform.render = true;
         }
     }

@@ -49,8 +49,8 @@ namespace RainbowDriver
         }
         public void ChangeLayer(Layer newLayer)
         {
-            // Leaving World keeps the last projected screen position as it is.
-            if( layer == Layer.World && (newLayer == Layer.Screen || newLayer == Layer.Background) )
+            // Moving to Screen or Background keeps the last screen position as it is.
+            if( newLayer == Layer.Screen || newLayer == Layer.Background )
             {
                 layer = newLayer;
             }

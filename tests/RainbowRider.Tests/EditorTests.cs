@@ -36,6 +36,11 @@ namespace RainbowDriver.Tests
             return Play.All<TextRenderer>().Single(t => t.text.StartsWith("playing") || t.text.StartsWith("paused")).text;
         }
 
+        static List<TextRenderer> Markers()
+        {
+            return (List<TextRenderer>)typeof(LevelEditor).GetField("markers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        }
+
         static float Z()
         {
             return Engine.Player.Position.world.Z;
@@ -148,6 +153,7 @@ namespace RainbowDriver.Tests
                 Play.Press(Keys.Add);
                 Play.Press(Keys.LeftControl, Keys.X);
                 Play.Press(Keys.Add);
+                Assert.Equal(":" + ahead[1].id, Markers()[0].text);
                 Play.Press(Keys.LeftControl, Keys.D);
                 Play.Press(Keys.NumPad8);
                 Play.Press(Keys.LeftControl, Keys.B);

@@ -141,6 +141,7 @@ namespace RainbowDriver.Tests
             Play.Stage(new Item(301, 20, 3, 0), new Item(100, 30, 0, 0), new Item(100, 60, 0, 0), new Item(1200, 200, 0, 0),
                 new Item(301, 400, 3, 0), new Item(1200, 700, 0, 0));
             Pickup banana = PickupAt(20);
+            Shadow shadow = Play.All<Shadow>().Single(s => s.parent == banana);
             Enemy enemy = Play.All<Enemy>().Single(e => e.active);
             Play.DriveTo(90);
             Assert.False(banana.active);
@@ -166,6 +167,7 @@ namespace RainbowDriver.Tests
             Assert.Same(banana, PickupAt(400));
             Assert.Equal(16f, banana.transform.localScale);
             Assert.True(banana.collider.active);
+            Assert.Same(shadow, Play.All<Shadow>().Single(s => s.parent == banana && s.active));
             Play.DriveTo(420);
             Assert.Same(enemy, Play.All<Enemy>().Single(e => e.active));
             Assert.Equal(Layer.World, enemy.transform.layer);
@@ -191,8 +193,8 @@ namespace RainbowDriver.Tests
         public void FruitIsHeldOnlyWithinTheGrabWindow()
         {
             Play.Boot();
-            Play.Stage(new Item(1400, 60, 0, 0), new Item(301, 120, 0, 0), new Item(301, 200, 0, 0));
-            Pickup first = PickupAt(120), second = PickupAt(200);
+            Play.Stage(new Item(1400, 60, 0, 0), new Item(301, 120, 0, 0), new Item(301, 200, 0, 0), new Item(301, 203, 0, 0));
+            Pickup first = PickupAt(120), second = PickupAt(200), third = PickupAt(203);
             Play.DriveTo(40);
             Play.Press(Keys.X);
             Assert.True(Engine.Player.IsPicking());
@@ -210,6 +212,20 @@ namespace RainbowDriver.Tests
             Play.Press(Keys.X);
             Play.DriveTo(205);
             Assert.Same(second, Play.Field(Engine.Player, "throwable"));
+            // A second banana in the same window is refused and pops away.
+            Assert.False((bool)Play.Field(third, "pinned"));
+            Assert.True((bool)Play.Field(third, "popped"));
+        }
+
+        [Fact]
+        public void SpritesMoveBetweenTheScreenAndBackgroundLayers()
+        {
+            Play.Boot();
+            Transform sprite = Entity.NewWithRenderer(Engine.Game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("bullet"), Layer.Screen).transform;
+            sprite.ChangeLayer(Layer.Background);
+            Assert.Equal(Layer.Background, sprite.layer);
+            sprite.ChangeLayer(Layer.Screen);
+            Assert.Equal(Layer.Screen, sprite.layer);
         }
 
         [Fact]

@@ -69,10 +69,10 @@ namespace RainbowDriver
             {
                 // Puffs are spread along the last frame's path at fractions 1/5 to 4/5 of
                 // velocity*dt, so i starts at 1 and 4 puffs are made each frame.
-                int page = 5;
-                for( int i = 1 ; i < page ; i++ )
+                int divisions = 5;
+                for( int i = 1 ; i < divisions ; i++ )
                 {
-                    var c = Engine.Level.IssueSmoke2D(entity.transform.position.screen - velocity * dt * ((float)i / ((float)page)), Rand.Float() * 1 + 2, 0.2f + Rand.Float());
+                    var c = Engine.Level.IssueSmoke2D(entity.transform.position.screen - velocity * dt * ((float)i / ((float)divisions)), Rand.Float() * 1 + 2, 0.2f + Rand.Float());
                     c.velocity = new Vector2(Rand.Float() - 0.5f, Rand.Float() - 0.5f) * 50f;
                 }
             }

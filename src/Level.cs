@@ -519,18 +519,18 @@ namespace RainbowDriver
 
         Enemy IssueEnemy(float z, float x)
         {
-            Enemy pickup = enemyPool.Get() as Enemy;
-            if (pickup == null)
+            Enemy enemy = enemyPool.Get() as Enemy;
+            if (enemy == null)
             {
                 Entity e = Entity.NewWithRendererCollider2D(Engine.Game.Content.Load<Texture2D>("playerShip2_red"), Layer.World);
                 e.tag = Tag.Enemy;
-                pickup = new Enemy();
-                e.AddComponent(pickup);
-                enemyPool.Add(pickup);
+                enemy = new Enemy();
+                e.AddComponent(enemy);
+                enemyPool.Add(enemy);
             }
-            pickup.transform.position.world = Engine.Track.Center(z, x);
-            pickup.transform.GroundDisplace();
-            return pickup;
+            enemy.transform.position.world = Engine.Track.Center(z, x);
+            enemy.transform.GroundDisplace();
+            return enemy;
         }
     }
 }

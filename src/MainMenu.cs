@@ -81,9 +81,9 @@ namespace RainbowDriver
                 int b = (int)System.Math.Floor(System.Math.Sin(Math.PI * timer * 0.25) * 64) * 4;
                 b = (int)MathHelper.Clamp(b, 0f, 255f);
                 // The black cover fades from opaque at timer 4 to clear at timer 5.
-                int base_ = (int)(255f * (5f - timer)); base_ = (int)MathHelper.Clamp(base_, 0, 255);
+                int cover = (int)(255f * (5f - timer)); cover = (int)MathHelper.Clamp(cover, 0, 255);
                 company.transform.color = new Color(b, b, b, b);
-                black.transform.color = new Color(base_, base_, base_, base_);
+                black.transform.color = new Color(cover, cover, cover, cover);
             }
             else
                 company.transform.color = black.transform.color = Color.Transparent;

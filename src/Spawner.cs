@@ -58,17 +58,17 @@ namespace RainbowDriver
             if (!active)
                 return;
             // The spawn front lies one draw distance ahead of the camera.
-            float kameraZ = Engine.Camera.Position.Z + Engine.Camera.DrawDistance;
+            float horizonZ = Engine.Camera.Position.Z + Engine.Camera.DrawDistance;
             // Waits until at least one separation of new track has come into view.
-            if (separation > kameraZ - tape)
+            if (separation > horizonZ - tape)
                 return;
             // After a jump of more than a draw distance, such as on the first frame, it skips
             // ahead instead of filling in every gap behind.
-            if (kameraZ - tape > Engine.Camera.DrawDistance)
-                tape = kameraZ;
+            if (horizonZ - tape > Engine.Camera.DrawDistance)
+                tape = horizonZ;
             // Places one batch every separation units up to the front. With separation 5 and a
             // 12-unit gap, it places two batches.
-            while (tape < kameraZ && tape + separation < kameraZ)
+            while (tape < horizonZ && tape + separation < horizonZ)
             {
                 tape += separation;
                 Create(tape);

@@ -72,7 +72,7 @@ namespace RainbowDriver
                 int divisions = 5;
                 for( int i = 1 ; i < divisions ; i++ )
                 {
-                    var c = Engine.Level.IssueSmoke2D(entity.transform.position.screen - velocity * dt * ((float)i / ((float)divisions)), Rand.Float() * 1 + 2, 0.2f + Rand.Float());
+                    var c = Engine.Level.IssueSmoke2D(entity.transform.position.screen - velocity * dt * ((float)i / divisions), Rand.Float() * 1 + 2, 0.2f + Rand.Float());
                     c.velocity = new Vector2(Rand.Float() - 0.5f, Rand.Float() - 0.5f) * 50f;
                 }
             }

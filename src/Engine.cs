@@ -344,7 +344,7 @@ namespace RainbowDriver
             // bottom. The 4:3 aspect is always kept.
             if (ActualAspectRatio > AspectRatio)
             {
-                int width = (int)((float)ActualHeight * AspectRatio);
+                int width = (int)(ActualHeight * AspectRatio);
                 // we want to center it horizontally:
                 int x = (ActualWidth - width) / 2;
                 SpriteBatch.Draw(backbuffer, new Rectangle(x, 0, width, ActualHeight), Color.White);
@@ -352,7 +352,7 @@ namespace RainbowDriver
             else
             {
                 // the window is tall and narrow, flatten it vertically
-                int height = (int)((float)ActualWidth / AspectRatio);
+                int height = (int)(ActualWidth / AspectRatio);
                 int y = (ActualHeight - height) / 2;
                 SpriteBatch.Draw(backbuffer, new Rectangle(0, y, ActualWidth, height), Color.White);
 
@@ -379,8 +379,7 @@ namespace RainbowDriver
             Matrix m2 = Matrix.CreateRotationZ(currentShakeAngle * screenShakeMagnitude + screenRotationAngle);
             Matrix m3 = Matrix.CreateScale(screenZoom);
             Matrix m4 = Matrix.CreateTranslation(currentShakeVector.X * screenShakeMagnitude + ActualWidth/2, currentShakeVector.Y * screenShakeMagnitude + ActualHeight/2, 0);
-            Matrix m5 =  m * m2 * m3 * m4;
-            return m5;
+            return m * m2 * m3 * m4;
         }
 
         /// <summary>

@@ -223,7 +223,7 @@ namespace RainbowDriver
             youDied.active = !finished && Engine.Player.IsDead();
             youWin.active = finished && started;
             // Death and victory both slow the game to a third of normal speed.
-            Engine.timeModifier = (Engine.Player.IsDead() || finished) ? (float)0.33 : 1;
+            Engine.timeModifier = (Engine.Player.IsDead() || finished) ? 0.33f : 1;
             foreach (var item in spawners)
                 item.Update();
 
@@ -270,10 +270,10 @@ namespace RainbowDriver
                         // Id 300 is recognised but issues nothing.
                         break;
                     case 301:
-                        Pickup p = IssuePickup(PickupType.Banana, item.z, item.x, item.y);
+                        IssuePickup(PickupType.Banana, item.z, item.x, item.y);
                         break;
                     case 302:
-                        Pickup p2 = IssuePickup(PickupType.Watermelon, item.z, item.x, item.y);
+                        IssuePickup(PickupType.Watermelon, item.z, item.x, item.y);
                         break;
                     case 400:
                         IssuePickup(PickupType.Star, item.z, item.x, item.y);
@@ -338,7 +338,7 @@ namespace RainbowDriver
                         break;
                     case 1400: // apple
                         {
-                            Pickup apple = IssuePickup(PickupType.Apple, item.z, item.x, item.y);
+                            IssuePickup(PickupType.Apple, item.z, item.x, item.y);
                         }
                         break;
                     default:

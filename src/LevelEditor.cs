@@ -357,18 +357,18 @@ namespace RainbowDriver
                 foreach( Item i in items )
                 {
                     writer.Write(i.id);
-                    writer.Write((Single)i.x);
-                    writer.Write((Single)i.y);
-                    writer.Write((Single)(i.z / Engine.TrackScaler));
+                    writer.Write(i.x);
+                    writer.Write(i.y);
+                    writer.Write(i.z / Engine.TrackScaler);
                 }
 
                 List<Vector3> points = Engine.Track.GetTrackPoints();
                 foreach( Vector3 v in points )
                 {
                     writer.Write(0);
-                    writer.Write((Single)v.X);
-                    writer.Write((Single)v.Y);
-                    writer.Write((Single)v.Z);
+                    writer.Write(v.X);
+                    writer.Write(v.Y);
+                    writer.Write(v.Z);
                 }
             }
         }

@@ -80,7 +80,7 @@ namespace RainbowDriver
             { 
                 // Bars shrink with index: bar 0 is full size (15), bar 4 is (1 - 0.8 * 0.35) =
                 // 0.72 of it, about 10.8.
-                bars[i].localScale = (1 - (((float)i / (float)bars.Count) * 0.35f)) * SCALER * 10f;
+                bars[i].localScale = (1 - (((float)i / bars.Count) * 0.35f)) * SCALER * 10f;
                 bars[i].transform.color = new Color((0.5f + Rand.Float(0.5f)), (0.15f + Rand.Float(0.15f)), (0.15f + Rand.Float(0.15f)));
             }
 
@@ -131,7 +131,7 @@ namespace RainbowDriver
             foreach (Pickup p in ammoPickups)
             {
                 p.pinPosition = new Vector2(Engine.Width - 25 * Engine.ResolutionScale, Engine.Height);
-                p.pinPosition += -Vector2.UnitY * ((float)cnt) * 32 * Engine.ResolutionScale;
+                p.pinPosition += -Vector2.UnitY * cnt * 32 * Engine.ResolutionScale;
                 cnt--;
             }
         }
@@ -142,7 +142,7 @@ namespace RainbowDriver
             foreach (Pickup p in wrenchPickups)
             {
                 p.pinPosition = new Vector2(25, Engine.Height - 30);
-                p.pinPosition += -Vector2.UnitY * ((float)cnt) * 25;
+                p.pinPosition += -Vector2.UnitY * cnt * 25;
                 cnt--;
             }
         }
@@ -297,7 +297,7 @@ namespace RainbowDriver
             for (int i = 0; i < bars.Count; i++)
             {
                 bars[i].position.world = basePos + Vector3.Up * (wh + (h * 0.5f) + carYSlow);
-                bars[i].position.world += new Vector3(0, (carY - carYSlow) * (float)i / ((float)bars.Count), 0.1f + (float)i * 0.01f);
+                bars[i].position.world += new Vector3(0, (carY - carYSlow) * i / bars.Count, 0.1f + (float)i * 0.01f);
             }
 
             // Wheels must be placed after Position is updated, since both start from it.

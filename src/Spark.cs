@@ -41,7 +41,7 @@ namespace RainbowDriver
             transform.localScale = scale * (timer / timerMax);
             // Speed scales with 1/timerMax, so each spark travels about the same distance whatever
             // its lifetime.
-            transform.position.screen += direction * dt * 0.5f * (float)transform.texture2D.Width * scale / timerMax;
+            transform.position.screen += direction * dt * 0.5f * transform.texture2D.Width * scale / timerMax;
             base.Update(dt);
         }
 

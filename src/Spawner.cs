@@ -89,7 +89,7 @@ namespace RainbowDriver
                 Scenery d = Engine.Level.IssueScenery(Engine.Game.Content.Load<Texture2D>(filename), Engine.Track.Center(z, 0));
                 d.transform.localScale = 7.5f;
                 d.transform.GroundDisplace();
-                d.transform.position.world.X += side * (Engine.Track.Width(z) * 0.5f + margin + Rand.Float((float)width));
+                d.transform.position.world.X += side * (Engine.Track.Width(z) * 0.5f + margin + Rand.Float(width));
             }
 
         }

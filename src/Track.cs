@@ -207,14 +207,13 @@ namespace RainbowDriver
             float cameraZ = Engine.Camera.Position.Z;
             // Starts one segment behind the camera so the first strip reaches the bottom of the
             // screen.
-            int viewIndex = -1 + (int)((float)cameraZ / (float)SegmentLength);
+            int viewIndex = -1 + (int)(cameraZ / SegmentLength);
 
             ClipRects = 1;
             ClipRectZ[0] = cameraZ;
             ClipRectY[0] = Engine.Height;
 
             Vector3 trackPoint = Engine.Track.Center(viewIndex * SegmentLength);
-            Vector3 trackSlope = Engine.Track.Slope((viewIndex + 1) * SegmentLength);
 
             Point last = new Point();
             Point current = new Point();
@@ -224,7 +223,6 @@ namespace RainbowDriver
             for (n = 0; n * SegmentLength < Engine.Camera.DrawDistance; n++)
             {
                 trackPoint = Engine.Track.Center((viewIndex + 1 + n) * SegmentLength);
-                trackSlope = Engine.Track.Slope((viewIndex + 1 + n) * SegmentLength);
                 last.world = current.world;
                 current.world = trackPoint;
                 Engine.Camera.Project(ref last);
@@ -255,8 +253,8 @@ namespace RainbowDriver
                 int numStripes = 4;
 
                 // Lane marks are at least 1/32 of the half road width.
-                float laneW = roadW / (float)Math.Max(32, 8 * lanes);
-                float laneW2 = roadW2 / (float)Math.Max(32, 8 * lanes);
+                float laneW = roadW / Math.Max(32, 8 * lanes);
+                float laneW2 = roadW2 / Math.Max(32, 8 * lanes);
 
                 AddPolygon(0, last.screen.Y,
                            Engine.Width, last.screen.Y,
@@ -277,9 +275,9 @@ namespace RainbowDriver
                 // lines.
                 if (Math.Floor((viewIndex + 1 + n) / (float)numStripes) % 2 == 0)
                 {
-                    float x1 = (last.screen.X - roadW) + roadW * 2 / (float)lanes;
-                    float x2 = (current.screen.X - roadW2) + roadW2 * 2 / (float)lanes;
-                    for (int part = 1; part < lanes; x1 += roadW * 2 / (float)lanes, x2 += roadW2 * 2 / (float)lanes, part++)
+                    float x1 = (last.screen.X - roadW) + roadW * 2 / lanes;
+                    float x2 = (current.screen.X - roadW2) + roadW2 * 2 / lanes;
+                    for (int part = 1; part < lanes; x1 += roadW * 2 / lanes, x2 += roadW2 * 2 / lanes, part++)
                         AddPolygon(
                                 x1 - laneW / 2, last.screen.Y,
                                 x1 + laneW / 2, last.screen.Y,

@@ -91,8 +91,8 @@ namespace RainbowDriver
                 color,
                 transform.rotation,
                 new Vector2(
-                    (float)(texture2D.Width / 2),
-                    (float)(texture2D.Height / 2)),
+                    texture2D.Width / 2,
+                    texture2D.Height / 2),
                 transform.Scale,
                 SpriteEffects.None,
                 (transform.layer == Layer.World)? ( transform.position.world.Z - Engine.Camera.Position.Z ) / Engine.Camera.DrawDistance : 0f );

@@ -304,8 +304,8 @@ namespace RainbowDriver
 
             // Strips of the road picture are drawn again with the depth of their track slice, so
             // world sprites farther down the road are hidden behind nearer hills. The count is
-            // capped at 100.
-            for (int i = 1; i < Track.ClipRects && i < 100; i++)
+            // capped at the size of the clip arrays.
+            for (int i = 1; i < Track.ClipRects && i < Track.MAX_CLIP_RECTS; i++)
             {
                 // Skips a strip whose top lies below the top of the last one, such as when a hill
                 // hides it.

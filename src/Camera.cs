@@ -67,8 +67,8 @@ namespace RainbowDriver
             // scale; callers clip with ViewClip or Behind.
             p.scale = Depth / (p.world.Z - Position.Z);
             // Rounding to whole pixels keeps sprites from shimmering between pixels.
-            p.screen.X = (float)Math.Round((Engine.Width / 2f + p.scale * (p.world.X - Position.X) * Engine.Width / 2f));
-            p.screen.Y = (float)Math.Round((Engine.Height / 2f - p.scale * (p.world.Y - Position.Y) * Engine.Height / 2f));
+            p.screen.X = (float)Math.Round(Engine.Width / 2f + p.scale * (p.world.X - Position.X) * Engine.Width / 2f);
+            p.screen.Y = (float)Math.Round(Engine.Height / 2f - p.scale * (p.world.Y - Position.Y) * Engine.Height / 2f);
         }
         public bool ViewClip(Vector3 worldPos)
         {
